@@ -1,0 +1,127 @@
+using Monocle;
+using MonoMod.Cil;
+using Celeste;
+using System;
+using Celeste.Mod;
+using Microsoft.Xna.Framework;
+
+namespace Celeste.Mod.VelvetCodeSupplement
+{
+    //Sprite object that spawns at a player position
+    public class AttachedSprite : Entity
+    {
+        Sprite s;
+        Player p;
+
+        public AttachedSprite(string id, Player p) : base(p.Position)
+        {
+            Depth = -100;
+            Add(s = VelvetModule.spriteBank.Create(id));
+            s.Play("melt", false, false);
+            s.RenderPosition = p.TopCenter;
+            this.p = p;
+        }
+        public override void Update()
+        {
+            base.Update();
+            s.RenderPosition = p.TopCenter - 6 * Vector2.UnitY;
+            if (s.CurrentAnimationID.Equals("dead"))
+            {
+                RemoveSelf();
+            }
+        }
+
+    }
+
+    public partial class VelvetModule : EverestModule
+    {
+        public static VelvetModule Instance;
+
+        private OuiChapterPanel recent;
+
+        public static SpriteBank spriteBank;
+
+        public VelvetModule()
+        {
+            Instance = this;
+
+        }
+
+        public override void Load()
+        {
+            IL.Celeste.OuiChapterPanel.Option.ctor += VelvetCustomTag;
+            On.Celeste.Player.BoostEnd += CreamHat;
+        }
+
+        public override void Initialize()
+        {
+
+        }
+
+        public override void LoadContent(bool firstLoad)
+        {
+            spriteBank = new SpriteBank(GFX.Game, "Graphics/VelvetXmls/Sprites.xml");
+        }
+
+        public override void Unload()
+        {
+            IL.Celeste.OuiChapterPanel.Option.ctor -= VelvetCustomTag;
+            On.Celeste.Player.BoostEnd -= CreamHat;
+        }
+
+        private void VelvetCustomTag(ILContext il)
+        {
+            //change the areaselect/tab tag to a custom one as needed
+            ILCursor ilcursor = new ILCursor(il);
+            while (ilcursor.TryGotoNext(MoveType.After,
+            instr => instr.MatchLdstr("areaselect/tab")))
+            {
+                ilcursor.EmitDelegate<Func<string, string>>(delegate (string s)
+                {
+                    OuiChapterPanel panel;
+                    if (this.TryGetChapterPanel(out panel))
+                    {
+                        if (panel.Area.LevelSet == "Velvet/Donker19")
+                        {
+                            return "areaselect/Velvet/tab";
+                        }
+                    }
+                    else if(recent != null)
+                    {
+                        if (recent.Area.LevelSet == "Velvet/Donker19")
+                        {
+                            return "areaselect/Velvet/tab";
+                        }
+                    }
+                    return s;
+                });
+            }
+        }
+
+        private bool TryGetChapterPanel(out OuiChapterPanel panel)
+        {
+            Overworld overworld = Engine.Scene as Overworld;
+            if (overworld != null)
+            {
+                if (overworld.Current is OuiChapterPanel)
+                {
+                    recent = panel = overworld.Current as OuiChapterPanel;
+                    return true;
+                }
+                if (overworld.Next is OuiChapterPanel)
+                {
+                    recent = panel = overworld.Next as OuiChapterPanel;
+                    return true;
+                }
+            }
+            else if(recent != null)
+            {
+                panel = recent;
+                return true;
+            }
+            panel = null;
+            return false;
+        }
+    }
+
+}
