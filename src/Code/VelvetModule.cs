@@ -69,6 +69,12 @@ namespace Celeste.Mod.VelvetCodeSupplement
             On.Celeste.Player.BoostEnd -= CreamHat;
         }
 
+        private void CreamHat(On.Celeste.Player.orig_BoostEnd orig, Player self)
+        {
+            orig(self);
+            self.Scene.Add(new AttachedSprite("creamHat", self));
+        }
+
         private void VelvetCustomTag(ILContext il)
         {
             //change the areaselect/tab tag to a custom one as needed
