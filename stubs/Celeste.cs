@@ -39,7 +39,7 @@ namespace Monocle
         public Vector2 RenderPosition;
         public string CurrentAnimationID;
         internal XElement Xml;
-        public void Play(string id, bool restart, bool randomizeFrame) => CurrentAnimationID = id;
+        public void Play(string id) => CurrentAnimationID = id;
         public void Update() => CurrentAnimationID = (string)Xml.Elements().First(a => (string)a.Attribute("id") == CurrentAnimationID).Attribute("goto") ?? CurrentAnimationID;
     }
 

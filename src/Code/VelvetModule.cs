@@ -17,7 +17,7 @@ namespace Celeste.Mod.VelvetCodeSupplement
         {
             Depth = -100;
             Add(s = VelvetModule.spriteBank.Create(id));
-            s.Play("melt", false, false);
+            s.Play("melt");
             s.RenderPosition = p.TopCenter;
             this.p = p;
         }
