@@ -84,8 +84,7 @@ namespace Celeste.Mod.VelvetCodeSupplement
             {
                 ilcursor.EmitDelegate<Func<string, string>>(delegate (string s)
                 {
-                    OuiChapterPanel panel;
-                    if (this.TryGetChapterPanel(out panel))
+                    if (TryGetChapterPanel(out OuiChapterPanel panel))
                     {
                         if (panel.Area.LevelSet == "Velvet/Donker19")
                         {
@@ -109,14 +108,14 @@ namespace Celeste.Mod.VelvetCodeSupplement
             Overworld overworld = Engine.Scene as Overworld;
             if (overworld != null)
             {
-                if (overworld.Current is OuiChapterPanel)
+                if (overworld.Current is OuiChapterPanel current)
                 {
-                    recent = panel = overworld.Current as OuiChapterPanel;
+                    recent = panel = current;
                     return true;
                 }
-                if (overworld.Next is OuiChapterPanel)
+                if (overworld.Next is OuiChapterPanel next)
                 {
-                    recent = panel = overworld.Next as OuiChapterPanel;
+                    recent = panel = next;
                     return true;
                 }
             }
