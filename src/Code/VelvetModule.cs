@@ -78,11 +78,11 @@ namespace Celeste.Mod.VelvetCodeSupplement
         private void VelvetCustomTag(ILContext il)
         {
             //change the areaselect/tab tag to a custom one as needed
-            ILCursor ilcursor = new ILCursor(il);
-            while (ilcursor.TryGotoNext(MoveType.After,
+            ILCursor cursor = new ILCursor(il);
+            while (cursor.TryGotoNext(MoveType.After,
             instr => instr.MatchLdstr("areaselect/tab")))
             {
-                ilcursor.EmitDelegate<Func<string, string>>(delegate (string s)
+                cursor.EmitDelegate<Func<string, string>>(delegate (string s)
                 {
                     if (TryGetChapterPanel(out OuiChapterPanel panel))
                     {
