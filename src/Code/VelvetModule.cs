@@ -10,22 +10,22 @@ namespace Celeste.Mod.VelvetCodeSupplement
     //Sprite object that spawns at a player position
     public class AttachedSprite : Entity
     {
-        Sprite s;
-        Player p;
+        Sprite sprite;
+        Player player;
 
-        public AttachedSprite(string id, Player p) : base(p.Position)
+        public AttachedSprite(string id, Player player) : base(player.Position)
         {
             Depth = -100;
-            Add(s = VelvetModule.spriteBank.Create(id));
-            s.Play("melt");
-            s.RenderPosition = p.TopCenter;
-            this.p = p;
+            Add(sprite = VelvetModule.spriteBank.Create(id));
+            sprite.Play("melt");
+            sprite.RenderPosition = player.TopCenter;
+            this.player = player;
         }
         public override void Update()
         {
             base.Update();
-            s.RenderPosition = p.TopCenter - 6 * Vector2.UnitY;
-            if (s.CurrentAnimationID.Equals("dead"))
+            sprite.RenderPosition = player.TopCenter - 6 * Vector2.UnitY;
+            if (sprite.CurrentAnimationID.Equals("dead"))
             {
                 RemoveSelf();
             }
